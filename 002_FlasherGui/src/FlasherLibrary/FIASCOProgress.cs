@@ -1,0 +1,3 @@
+namespace FlasherGui.FlasherLibrary {
+    public delegate bool ProgressListener(double progress);
+}

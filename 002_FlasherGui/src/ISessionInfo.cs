@@ -1,0 +1,8 @@
+using System.Xml;
+
+namespace FlasherGui {
+    public interface ISessionInfo {
+        XmlDocument DataFile { get; }
+        string Session { get; }
+    }
+}

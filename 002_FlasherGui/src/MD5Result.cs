@@ -1,0 +1,7 @@
+namespace FlasherGui {
+    public enum MD5Result {
+        OK,
+        Mismatch,
+        Error
+    }
+}
