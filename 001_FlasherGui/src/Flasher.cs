@@ -106,7 +106,9 @@ namespace FlasherGui {
             ServicePointManager.Expect100Continue = false;
             // This cast relies on LoadPages registering an UpdatePage under Update.
             UpdatePage page = (UpdatePage) this.wizardPages[WizardPageName.Update];
-            page.HandleDataFile();
+            // The check's thread answers through the page's Invoke, which needs the page's handle.
+            IntPtr pageHandle = page.Handle;
+            if (!this.Config.DisableAutoUpdate) page.HandleDataFile();
             this.ActivatePage(WizardPageName.Splash);
 
         }
@@ -321,7 +323,7 @@ namespace FlasherGui {
         /// </summary>
         private void OpenPackageDone(object sender, RunWorkerCompletedEventArgs args) {
             FIASCOOpenResult result = (FIASCOOpenResult) args.Result;
-            if (result == FIASCOOpenResult.Success) {
+            if (result == FIASCOOpenResult.OK) {
                 this.fiascoInfo = new FIASCOInfo(this.FlasherLib.PackageVersion, this.FlasherLib.PackageFile);
                 this.ActivatePage(WizardPageName.TypicalSummary);
             } else {

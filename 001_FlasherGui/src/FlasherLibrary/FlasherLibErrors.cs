@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using FlasherGui.Pages;
 using log4net;
-using Nokia.Flasher;
 using System.Windows.Forms;
-using FlasherGui.Gui;
 
 namespace FlasherGui.FlasherLibrary
 {
@@ -79,16 +77,16 @@ namespace FlasherGui.FlasherLibrary
 		static FlasherLibErrorRule()
 		{
 			AddError(FlasherLibErrorCode.UnknownError, false, new string[] { "errStep_RunAgain" });
-			AddError(FlasherLibErrorCode.ProductCodeNotSupported, true, new string[] { "errStep_SelectAnotherFile" });
+			AddError(FlasherLibErrorCode.InvalidPackage, true, new string[] { "errStep_SelectAnotherFile" });
 			AddError(FlasherLibErrorCode.FileError, true, new string[] { "errStep_CheckRights", "errStep_SelectFileAgain" });
 			AddError(FlasherLibErrorCode.SoftwareUpdateFailed, false, new string[] { "errStep_CheckCable", "errStep_RunAgain" });
-			AddError(FlasherLibErrorCode.PhoneError, false, new string[] { "errStep_CheckCable", "errStep_RunAgain" });
+			AddError(FlasherLibErrorCode.WriteFailed, false, new string[] { "errStep_CheckCable", "errStep_RunAgain" });
 			// After the user corrects the clock, Next asks the server again instead of resuming.
 			AddError(FlasherLibErrorCode.ClockMaladjusted, true, Action_Resume, Action_Authenticate, new string[] { "errStep_SetTime", "errStep_TryAgain" });
 			// Back returns to the page that failed so space can be freed. Next resumes.
 			AddError(FlasherLibErrorCode.OutOfDiskSpace, true, Action_GoBack, Action_Resume, new string[] { "errStep_FreeSpace", "errStep_StartAgain" });
-			AddError(FlasherLibErrorCode.PackageNotSupported, true, new string[] { "errStep_SelectAnotherFile" });
-			AddError(FlasherLibErrorCode.VariantNotSupported, true, new string[] { "errStep_SelectAnotherFile" });
+			AddError(FlasherLibErrorCode.UnsupportedPackage, true, new string[] { "errStep_SelectAnotherFile" });
+			AddError(FlasherLibErrorCode.UnsupportedVariant, true, new string[] { "errStep_SelectAnotherFile" });
 		}
 
 		private FlasherLibErrorRule(FlasherLibErrorCode code, bool allowReturn, ControlButtonAction backButtonAction, ControlButtonAction nextButtonAction, params string[] rowTexts)
@@ -190,7 +188,7 @@ namespace FlasherGui.FlasherLibrary
     public class FlasherLibException_InvalidPackage : FlasherLibException
     {
         public FlasherLibException_InvalidPackage(string deviceName)
-            : base(FlasherLibErrorCode.ProductCodeNotSupported, deviceName)
+            : base(FlasherLibErrorCode.InvalidPackage, deviceName)
         {
         }
     }
@@ -198,7 +196,7 @@ namespace FlasherGui.FlasherLibrary
     public class FlasherLibException_UnsupportedVariant : FlasherLibException
     {
         public FlasherLibException_UnsupportedVariant(string deviceName)
-            : base(FlasherLibErrorCode.VariantNotSupported, deviceName)
+            : base(FlasherLibErrorCode.UnsupportedVariant, deviceName)
         {
         }
     }
@@ -207,7 +205,7 @@ namespace FlasherGui.FlasherLibrary
     public class FlasherLibException_UnsupportedPackage : FlasherLibException
     {
         public FlasherLibException_UnsupportedPackage(string deviceName)
-            : base(FlasherLibErrorCode.PackageNotSupported, deviceName)
+            : base(FlasherLibErrorCode.UnsupportedPackage, deviceName)
         {
         }
     }

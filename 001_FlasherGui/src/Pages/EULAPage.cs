@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using FlasherCLI;
 using log4net;
 
 namespace FlasherGui.Pages

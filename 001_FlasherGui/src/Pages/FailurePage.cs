@@ -71,7 +71,7 @@ namespace FlasherGui.Pages
             // UNKNOWN's keys instead.
             if (rmg.GetString("errName_" + error.Code) == null)
 			{
-				error = FlasherLibErrorRule.GetError(FlasherLibErrorCode.UNKNOWN);
+				error = FlasherLibErrorRule.GetError(FlasherLibErrorCode.UnknownError);
 			}
 
 			// configura com os campos dependendo se é erro fatal ou não
@@ -207,7 +207,7 @@ namespace FlasherGui.Pages
 			else
 			{
 				// Unregistered codes show UNKNOWN without arguments.
-				ShowError(FlasherLibErrorRule.GetError(FlasherLibErrorCode.UNKNOWN), null);
+				ShowError(FlasherLibErrorRule.GetError(FlasherLibErrorCode.UnknownError), null);
 			}
 		}
 	}

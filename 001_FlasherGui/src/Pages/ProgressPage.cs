@@ -305,7 +305,7 @@ namespace FlasherGui.Pages
             {
             FIASCOOpenResult openResult = (FIASCOOpenResult)openArgs.Result;
 
-            if (openResult != FIASCOOpenResult.Success)
+            if (openResult != FIASCOOpenResult.OK)
             {
                 dlStatusLab.Text = ProgressPageStrings.fileCorrupted;
                 dlRetryBtn.Visible = true;
@@ -353,7 +353,7 @@ namespace FlasherGui.Pages
                 return;
             }
 
-            if (Wizard.FiascoInfo.CheckMD5() != MD5Result.Success)
+            if (Wizard.FiascoInfo.CheckMD5() != MD5Result.OK)
             {
                 dlStatusLab.Text = ProgressPageStrings.fileCorrupted;
                 dlProgressLab.Text = "-";
@@ -365,7 +365,7 @@ namespace FlasherGui.Pages
             {
                 FIASCOOpenResult openResult = (FIASCOOpenResult)openArgs.Result;
 
-                if (openResult != FIASCOOpenResult.Success)
+                if (openResult != FIASCOOpenResult.OK)
                 {
                     dlStatusLab.Text = ProgressPageStrings.fileCorrupted;
                     dlRetryBtn.Visible = true;
@@ -695,7 +695,7 @@ namespace FlasherGui.Pages
             }
 
             Wizard.FlasherLib.ClosePackage();
-            Wizard.FlasherLib.CloseDevice(BootOptions.Phone);
+            Wizard.FlasherLib.CloseDevice(BootOptions.BootDevice);
 
             backgroundWorker.ReportProgress(1000, resources.GetString("progressLabel.FlashDone"));
         }

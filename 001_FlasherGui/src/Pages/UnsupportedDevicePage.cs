@@ -1,4 +1,3 @@
-using FlasherCLI;
 using log4net;
 
 namespace FlasherGui.Pages
