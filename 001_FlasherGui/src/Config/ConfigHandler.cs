@@ -318,9 +318,11 @@ namespace FlasherGui.Config
         {
             public GeneralSection()
             {
+                // Properties is shared by every instance of the type: it is filled only once.
+                if (Properties.Count > 0)
+                    return;
                 Properties.Add(new ConfigurationProperty("disableAutoUpdate", typeof(Boolean), false));
                 Properties.Add(new ConfigurationProperty("flasherLibClass", typeof(String), null));
-                Properties.Add(new ConfigurationProperty("flasherLibFile", typeof(String), null));
                 Properties.Add(new ConfigurationProperty("flasherLibFile", typeof(String), null));
                 Properties.Add(new ConfigurationProperty("forceOffline", typeof(Boolean), false));
                 // No default, so an absent attribute gives null and the UI culture is left alone.
