@@ -102,6 +102,10 @@ namespace FlasherGui.FlasherLibrary {
                 return false;
             }
             packageFile = filename;
+            // The package is only checked when it is flashed, so the open is done at once.
+            if (completedHandler != null) {
+                completedHandler(this, new RunWorkerCompletedEventArgs(FIASCOOpenResult.OK, null, false));
+            }
             return true;
         }
 
