@@ -133,9 +133,15 @@ static const char *device_path(void)
     return (p && *p && access(p, F_OK) == 0) ? p : NULL;
 }
 
-/* Reads a whole file into a NUL-terminated malloc'd buffer. */
-static unsigned char *read_file(const char *path, size_t *len)
+/* Reads a whole file into a NUL-terminated malloc'd buffer. The program hands
+ * over Windows paths, so '\\' is taken as '/'. */
+static unsigned char *read_file(const char *winpath, size_t *len)
 {
+    char path[4096];
+    snprintf(path, sizeof path, "%s", winpath);
+    for (char *c = path; *c; c++)
+        if (*c == '\\')
+            *c = '/';
     FILE *f = fopen(path, "rb");
     unsigned char *buf = NULL;
     struct stat st;
