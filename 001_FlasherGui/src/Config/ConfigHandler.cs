@@ -73,8 +73,8 @@ namespace FlasherGui.Config
                 disableAutoUpdate = general.DisableAutoUpdate;
                 // Assembly.LoadFile needs an absolute path, so the configured name is taken
                 // relative to the startup folder. For example, "lib.dll" becomes StartupPath +
-                // "\lib.dll".
-                flasherLibFile = (general.FlasherLibFile != null)
+                // "\lib.dll". A saved section holds an unset name as "", which also means none.
+                flasherLibFile = !String.IsNullOrEmpty(general.FlasherLibFile)
                                  ? Application.StartupPath + "\\" + general.FlasherLibFile
                                  : null;
                 flasherLibClass = general.FlasherLibClass;
