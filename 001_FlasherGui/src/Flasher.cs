@@ -106,9 +106,12 @@ namespace FlasherGui {
             ServicePointManager.Expect100Continue = false;
             // This cast relies on LoadPages registering an UpdatePage under Update.
             UpdatePage page = (UpdatePage) this.wizardPages[WizardPageName.Update];
-            // The check's thread answers through the page's Invoke, which needs the page's handle.
-            IntPtr pageHandle = page.Handle;
-            if (!this.Config.DisableAutoUpdate) page.HandleDataFile();
+            // The check's thread answers through the page's Invoke, which needs the page's handle:
+            // it is made once the window is shown (under Mono one made earlier is never painted).
+            this.Shown += delegate {
+                IntPtr pageHandle = page.Handle;
+                if (!this.Config.DisableAutoUpdate) page.HandleDataFile();
+            };
             this.ActivatePage(WizardPageName.Splash);
 
         }
