@@ -162,6 +162,8 @@ namespace FlasherGui.Pages
 					textLab.Font = numLab.Font;
 					textLab.Text = stepValue;
 					textLab.AutoSize = true;
+					// Wraps within the table, beside the number column.
+					textLab.MaximumSize = new Size(this.stepTable.Width - 40, 0);
 					
 
 
