@@ -18,9 +18,8 @@ namespace FlasherGui.Tests
         [Fact]
         public void FlasherLibFromTheConfigDetectsAndFlashesThroughTheOlderCalls()
         {
-            // flasherLibFile is taken from the program's folder (the test host's here); one more
-            // "../" than folders, since Mono takes "folder\.." as the folder.
-            string up = "../";
+            // flasherLibFile is taken from the program's folder (the test host's here): climb out.
+            string up = "";
             for (string d = Application.StartupPath; Path.GetDirectoryName(d) != null; d = Path.GetDirectoryName(d)) up += "../";
             string exe = up + typeof(Flasher).Assembly.Location.TrimStart('/');
             using (World world = new World(server: false))

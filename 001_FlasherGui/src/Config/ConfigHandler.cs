@@ -73,9 +73,11 @@ namespace FlasherGui.Config
                 disableAutoUpdate = general.DisableAutoUpdate;
                 // Assembly.LoadFile needs an absolute path, so the configured name is taken
                 // relative to the startup folder. For example, "lib.dll" becomes StartupPath +
-                // "\lib.dll". A saved section holds an unset name as "", which also means none.
+                // "\lib.dll" (with this system's separator, so that the program's own file is
+                // found as the assembly already loaded). A saved section holds an unset name as
+                // "", which also means none.
                 flasherLibFile = !String.IsNullOrEmpty(general.FlasherLibFile)
-                                 ? Application.StartupPath + "\\" + general.FlasherLibFile
+                                 ? Path.Combine(Application.StartupPath, general.FlasherLibFile)
                                  : null;
                 flasherLibClass = general.FlasherLibClass;
                 forceOffline = general.ForceOffline;
