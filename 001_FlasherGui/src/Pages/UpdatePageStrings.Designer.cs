@@ -47,33 +47,6 @@ namespace FlasherGui.Pages {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cancel.
-        /// </summary>
-        internal static string cancelBtnText {
-            get {
-                return ResourceManager.GetString("cancelBtnText", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Downloading update.
-        /// </summary>
-        internal static string downloadingUpdate {
-            get {
-                return ResourceManager.GetString("downloadingUpdate", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The update tool will now close and the new version will start..
-        /// </summary>
-        internal static string needsShutdown {
-            get {
-                return ResourceManager.GetString("needsShutdown", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to A new version of the update tool ({0}) is available.
         ///
         ///Do you want to download and install it now?.
@@ -81,24 +54,6 @@ namespace FlasherGui.Pages {
         internal static string newVerMsg {
             get {
                 return ResourceManager.GetString("newVerMsg", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to No connection to the update server..
-        /// </summary>
-        internal static string noConnection {
-            get {
-                return ResourceManager.GetString("noConnection", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Operation cancelled..
-        /// </summary>
-        internal static string operationCancelled {
-            get {
-                return ResourceManager.GetString("operationCancelled", resourceCulture);
             }
         }
         
@@ -111,67 +66,5 @@ namespace FlasherGui.Pages {
             }
         }
         
-        /// <summary>
-        ///   Looks up a localized string similar to Restarting the update tool.
-        /// </summary>
-        internal static string shutdownMessage {
-            get {
-                return ResourceManager.GetString("shutdownMessage", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Checking for updates.
-        /// </summary>
-        internal static string title {
-            get {
-                return ResourceManager.GetString("title", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to An error occurred while downloading the update..
-        /// </summary>
-        internal static string transferError {
-            get {
-                return ResourceManager.GetString("transferError", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Unable to start the downloaded update..
-        /// </summary>
-        internal static string unableToExecuteUpdate {
-            get {
-                return ResourceManager.GetString("unableToExecuteUpdate", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Unable to read the update information from the server..
-        /// </summary>
-        internal static string unableToParseDatafile {
-            get {
-                return ResourceManager.GetString("unableToParseDatafile", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Update downloaded..
-        /// </summary>
-        internal static string updateDownloaded {
-            get {
-                return ResourceManager.GetString("updateDownloaded", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The update tool is up to date..
-        /// </summary>
-        internal static string upToDate {
-            get {
-                return ResourceManager.GetString("upToDate", resourceCulture);
-            }
-        }
     }
 }
