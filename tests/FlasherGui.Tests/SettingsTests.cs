@@ -22,6 +22,9 @@ namespace FlasherGui.Tests
             string up = "";
             for (string d = Application.StartupPath; Path.GetDirectoryName(d) != null; d = Path.GetDirectoryName(d)) up += "../";
             string exe = up + typeof(Flasher).Assembly.Location.TrimStart('/');
+            // The native stand-in still calls the listeners of an earlier test's FlasherLib,
+            // which may be collected by now: a live one takes their place.
+            FlasherLib listeners = new FlasherLib();
             using (World world = new World(server: false))
             using (new Settings("flasherLibFile=\"" + exe + "\" flasherLibClass=\"FlasherLib_Old\""))
                 Ui.Run(delegate
@@ -38,8 +41,10 @@ namespace FlasherGui.Tests
                         Assert.Equal("HX-1_2024_11.0-1_PR", world.DeviceValue("software"));
                     }
                 });
+            GC.KeepAlive(listeners);
         }
-            [Fact]
+
+        [Fact]
         public void GeneralSettingsTakeEffectAtStart()
         {
             CultureInfo culture = Thread.CurrentThread.CurrentUICulture;

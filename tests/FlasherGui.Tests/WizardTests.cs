@@ -27,7 +27,8 @@ namespace FlasherGui.Tests
                     }
                 });
         }
-            [Fact]
+
+        [Fact]
         public void WelcomeNextGoesThroughTheUpdateCheckToConnectDevice()
         {
             using (new World())
@@ -38,7 +39,7 @@ namespace FlasherGui.Tests
                         wizard.Show();
                         Ui.Click(wizard, "nextButton");
                         Assert.False(wizard.BackEnabled);
-                        try { Ui.WaitFor(() => Ui.Field<bool>(Ui.Page(wizard, WizardPageName.Update), "success"), 5000); } catch (Exception) { throw new Exception("STATUS=" + Ui.Field<Label>(Ui.Page(wizard, WizardPageName.Update), "statusLab").Text + " dl=" + Ui.Field<bool>(Ui.Page(wizard, WizardPageName.Update), "downloading")); }
+                        Ui.WaitFor(() => Ui.Field<bool>(Ui.Page(wizard, WizardPageName.Update), "success"));
                         Ui.Click(wizard, "nextButton");
                         Assert.True(wizard.IsActivePage(WizardPageName.ConnectDevice));
                         Assert.Equal(WizardPageName.Update, wizard.LastPage);
