@@ -38,7 +38,15 @@ namespace FlasherGui.Tests
                 work.Add(delegate ()
                 {
                     try { body(); } catch (Exception e) { error = e; }
-                    finally { dialogHandlers.Clear(); done.Set(); }
+                    finally
+                    {
+                        dialogHandlers.Clear();
+                        // The test's fonts are finalized now, while nothing else uses GDI+
+                        // (libgdiplus may free a font twice when it races another thread).
+                        GC.Collect();
+                        GC.WaitForPendingFinalizers();
+                        done.Set();
+                    }
                 });
                 done.Wait();
             }
