@@ -163,27 +163,33 @@ namespace FlasherGui.Tests
         }
 
         [Fact]
-        public void CancelAsksFirstAndYesStopsTheFirmwareDownload()
+        public void CancelAsksFirstNoLetsTheDownloadGoOnAndYesStopsIt()
         {
             using (World world = new World())
             {
                 world.Package(Path.Combine(world.Server, "fw.bin"), "HX-1_2024_10.2-7_PR", "HX-1", 3, 5, 0, 1, 2, 4, 3, 3, 3, 3);
                 Ui.Run(delegate
                 {
-                    Flasher wizard = Ui.AtSummary();
-                    Ui.Answer(DialogResult.No);
-                    Ui.Click(wizard, "cancelButton");
-                    Assert.True(wizard.Visible);
-
-                    wizard.ActivatePage(WizardPageName.Progress);
-                    ProgressBar bar = Ui.Field<ProgressBar>(Ui.Page(wizard, WizardPageName.Progress), "dlProgressBar");
-                    Ui.WaitFor(() => bar.Value > 0);
-                    Ui.Answer(DialogResult.Yes);
-                    Ui.Click(wizard, "cancelButton");
-                    Assert.False(wizard.Visible);
-                    Assert.Equal("fiascocanceled\n", world.ServerLog("end-requests.log"));
-                    Ui.Pump(1500);
-                    Assert.False(File.Exists(wizard.FiascoInfo.LocalFile));
+                    foreach (DialogResult answer in new[] { DialogResult.No, DialogResult.Yes })
+                    {
+                        Flasher wizard = Ui.AtSummary();
+                        wizard.ActivatePage(WizardPageName.Progress);
+                        ProgressBar bar = Ui.Field<ProgressBar>(Ui.Page(wizard, WizardPageName.Progress), "dlProgressBar");
+                        Ui.WaitFor(() => bar.Value > 0);
+                        Ui.Answer(answer);
+                        Ui.Click(wizard, "cancelButton");
+                        if (answer == DialogResult.No)
+                        {
+                            Assert.True(wizard.Visible);
+                            Ui.WaitFor(() => wizard.IsActivePage(WizardPageName.Success), 30000);
+                            wizard.Dispose();
+                            continue;
+                        }
+                        Assert.False(wizard.Visible);
+                        Assert.Equal("end\nfiascocanceled\n", world.ServerLog("end-requests.log"));
+                        Ui.Pump(1500);
+                        Assert.False(File.Exists(wizard.FiascoInfo.LocalFile));
+                    }
                 });
             }
         }
