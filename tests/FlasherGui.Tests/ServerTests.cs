@@ -175,8 +175,13 @@ namespace FlasherGui.Tests
                         Flasher wizard = Ui.AtSummary();
                         wizard.ActivatePage(WizardPageName.Progress);
                         ProgressBar bar = Ui.Field<ProgressBar>(Ui.Page(wizard, WizardPageName.Progress), "dlProgressBar");
+                        FIASCOInfo info = wizard.FiascoInfo;
                         Ui.WaitFor(() => bar.Value > 0);
                         Ui.Answer(answer);
+                        // The window is still open while the download thread gets ServerLib's
+                        // answer to the cancel (the file it was writing is gone then).
+                        if (answer == DialogResult.Yes)
+                            wizard.Closing += delegate { Ui.WaitFor(() => !File.Exists(info.LocalFile)); Ui.Pump(500); };
                         Ui.Click(wizard, "cancelButton");
                         if (answer == DialogResult.No)
                         {
@@ -187,8 +192,10 @@ namespace FlasherGui.Tests
                         }
                         Assert.False(wizard.Visible);
                         Assert.Equal("end\nfiascocanceled\n", world.ServerLog("end-requests.log"));
-                        Ui.Pump(1500);
-                        Assert.False(File.Exists(wizard.FiascoInfo.LocalFile));
+                        // The thread ended there: no session renewal and no second download.
+                        Ui.Pump(1000);
+                        Assert.Same(info, wizard.FiascoInfo);
+                        Assert.False(File.Exists(info.LocalFile));
                     }
                 });
             }

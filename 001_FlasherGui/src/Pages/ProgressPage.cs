@@ -548,6 +548,9 @@ namespace FlasherGui.Pages
                         {
                             this.Invoke(m_DownloadFileCompletedDelegate);
                         } break;
+                    case 5 /*CONNECTION_CANCELED*/:
+                        // Cancelled on closing: nothing more to do.
+                        break;
                     case 7 /*FILE_UPDATE_OTHER*/:
                     case 9 /*FILE_UPDATE_DAU*/:
                     {
