@@ -66,8 +66,8 @@ namespace FlasherGui
 				catch (UriFormatException)
 				{
 					MessageBox.Show(FlasherGui.ProxyFormStrings.invalidProxyURL + hostBox.Text, FlasherGui.ProxyFormStrings.error, MessageBoxButtons.OK, MessageBoxIcon.Error);
-					// Returning without hiding keeps the dialog open so the entry can be
-					// corrected.
+					// Returning without a dialog result keeps the dialog open so the entry
+					// can be corrected.
 					return;
 				}
 				catch (FormatException)
@@ -77,7 +77,7 @@ namespace FlasherGui
 				}
 				wizard.Config.SaveProxy(Config.ProxyMode.Custom, hostBox.Text, port);
 			}
-			this.Hide();
+			this.DialogResult = DialogResult.OK;
 		}
 
 		private void customBtn_CheckedChanged(object sender, EventArgs e)

@@ -105,6 +105,9 @@ namespace FlasherGui.Tests
                             Ui.Field<Button>(form, "OKBtn").PerformClick();
                         });
                         Ui.Field<Button>(Ui.Page(wizard, WizardPageName.SelectFile), "proxyBtn").PerformClick();
+                        // OK ended the dialog: the wizard takes clicks again.
+                        Ui.Click(wizard, "backButton");
+                        Assert.True(wizard.IsActivePage(WizardPageName.ConnectDevice));
                     }
                     Assert.True(directShown && openAfterBadPort && openAfterBadHost);
                     Assert.Contains(ProxyFormStrings.invalidProxyPort + "70000", messages[0]);
