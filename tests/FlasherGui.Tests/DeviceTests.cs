@@ -204,7 +204,7 @@ namespace FlasherGui.Tests
                         Assert.True(wizard.FiascoInfo.ManualMode);
                         Assert.Equal(package, wizard.TypicalFilePath);
                         Assert.Equal("2022_8.0-1", Ui.Field<Label>(summary, "toBox").Text);
-                        Assert.Equal(TypicalSummaryPageStrings.olderVersion, Ui.Field<Label>(summary, "note2Lab").Text);
+                        Assert.Equal(string.Format(TypicalSummaryPageStrings.olderVersion, "2023_9.5-1"), Ui.Field<Label>(summary, "note2Lab").Text);
                     }
                 });
         }

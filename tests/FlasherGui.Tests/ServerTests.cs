@@ -125,7 +125,7 @@ namespace FlasherGui.Tests
                     {
                         WizardPage summary = Ui.Page(wizard, WizardPageName.TypicalSummary);
                         Assert.Equal("2023_9.5-1", Ui.Field<Label>(summary, "fromBox").Text);
-                        Assert.StartsWith("2024_10.2-7 (", Ui.Field<Label>(summary, "toBox").Text);
+                        Assert.Equal("2024_10.2-7 (" + string.Format(TypicalSummaryPageStrings.latest, "2024_10.2-7") + ")", Ui.Field<Label>(summary, "toBox").Text);
                         Assert.False(Ui.Field<Panel>(summary, "notePanel").Visible);
                         Assert.False(wizard.FiascoInfo.ManualMode);
                         Assert.Equal(new FileInfo(Path.Combine(world.Server, "fw.bin")).Length, wizard.FiascoInfo.FileSize);
@@ -135,7 +135,7 @@ namespace FlasherGui.Tests
                         Assert.Equal(TypicalSummaryPageStrings.alreadyLatest, Ui.Field<Label>(Ui.Page(wizard, WizardPageName.TypicalSummary), "note2Lab").Text);
                     world.Device("HX-1", "HX-1_2025_1.0-1_PR");
                     using (Flasher wizard = Ui.AtSummary())
-                        Assert.Equal(TypicalSummaryPageStrings.olderVersion, Ui.Field<Label>(Ui.Page(wizard, WizardPageName.TypicalSummary), "note2Lab").Text);
+                        Assert.Equal(string.Format(TypicalSummaryPageStrings.olderVersion, "2025_1.0-1"), Ui.Field<Label>(Ui.Page(wizard, WizardPageName.TypicalSummary), "note2Lab").Text);
                 });
         }
 

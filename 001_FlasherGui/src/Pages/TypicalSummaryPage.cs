@@ -276,7 +276,7 @@ namespace FlasherGui.Pages
             if (packageVersion != null)
             {
                 toBox.Text = packageVersion.ToString();
-                if (!Wizard.FiascoInfo.ManualMode) toBox.Text += " (" + TypicalSummaryPageStrings.latest + ")";
+                if (!Wizard.FiascoInfo.ManualMode) toBox.Text += " (" + String.Format(TypicalSummaryPageStrings.latest, packageVersion) + ")";
             }
             else
             {
@@ -294,7 +294,7 @@ namespace FlasherGui.Pages
                 }
                 else if (packageVersion < deviceVersion)
                 {
-                    ShowNote(TypicalSummaryPageStrings.olderVersion);
+                    ShowNote(String.Format(TypicalSummaryPageStrings.olderVersion, deviceVersion));
                 }
             }
         }
