@@ -66,6 +66,10 @@ namespace FlasherGui.Tests
                             Assert.True(wizard.IsActivePage(WizardPageName.SelectFile));
                             Assert.Null(wizard.FiascoInfo);
                         }
+                        // With no langID the UI culture stays as it was.
+                        using (new Settings(""))
+                        using (new Flasher())
+                            Assert.Equal("fi-FI", Thread.CurrentThread.CurrentUICulture.Name);
                     }
                     finally
                     {

@@ -82,8 +82,9 @@ namespace FlasherGui.Config
                 flasherLibClass = general.FlasherLibClass;
                 forceOffline = general.ForceOffline;
                 skipDeviceDetect = general.SkipDeviceDetect;
+                // An absent langID reads as null, or as "" under Mono and after a save: none.
                 langID = general.LangID;
-                if (langID != null)
+                if (!String.IsNullOrEmpty(langID))
                 {
                     try
                     {
@@ -327,7 +328,8 @@ namespace FlasherGui.Config
                 Properties.Add(new ConfigurationProperty("flasherLibClass", typeof(String), null));
                 Properties.Add(new ConfigurationProperty("flasherLibFile", typeof(String), null));
                 Properties.Add(new ConfigurationProperty("forceOffline", typeof(Boolean), false));
-                // No default, so an absent attribute gives null and the UI culture is left alone.
+                // No default, so an absent attribute gives null (or "") and the UI culture is left
+                // alone.
                 Properties.Add(new ConfigurationProperty("langID", typeof(String)));
                 Properties.Add(new ConfigurationProperty("proxyState", typeof(ProxyMode), ProxyMode.Auto));
                 Properties.Add(new ConfigurationProperty("proxyURL", typeof(String)));
