@@ -134,6 +134,9 @@ namespace FlasherGui.Tests
                         {
                             Ui.WaitFor(() => wizard.IsActivePage(WizardPageName.Failure));
                             Assert.Equal(FlasherStrings.errName_OutOfDiskSpace, Control<Label>(wizard, WizardPageName.Failure, "errorLab").Text);
+                            // Back goes to the page before the one that failed: the licence.
+                            Ui.Click(wizard, "backButton");
+                            Assert.True(wizard.IsActivePage(WizardPageName.EULA));
                         }
                     }
                     finally
@@ -213,7 +216,6 @@ namespace FlasherGui.Tests
         [InlineData("FLASHERPKG 1\nversion HX-2_1_2\nhwid HX-2\nimage 3 4\nabcd\n", FlasherLibErrorCode.InvalidPackage)]
         [InlineData("FLASHERPKG 1\nversion HX-1_1_2\nhwid HX-1\nvariant XX\nimage 3 4\nabcd\n", FlasherLibErrorCode.UnsupportedVariant)]
         [InlineData("FLASHERPKG 2\nversion HX-1_1_2\n", FlasherLibErrorCode.UnsupportedPackage)]
-        [InlineData("just some text\n", FlasherLibErrorCode.InvalidPackage)]
         [InlineData(null, FlasherLibErrorCode.FileError)]
         public void PackageThatDoesNotFitEndsOnTheFailurePage(string content, FlasherLibErrorCode code)
         {

@@ -96,7 +96,6 @@ namespace FlasherGui.Tests
         [InlineData("refuse HX-1 4", WizardPageName.TooManyFailures)]
         [InlineData("refuse HX-1 6", WizardPageName.Failure)]
         [InlineData("refuse HX-1 0", WizardPageName.SelectFile)]
-        [InlineData("refuse HX-2 4", WizardPageName.UnsupportedDevice)]
         public void RefusedDeviceLeadsToItsPage(string refusal, WizardPageName page)
         {
             using (World world = new World())

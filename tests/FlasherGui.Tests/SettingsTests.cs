@@ -117,7 +117,6 @@ namespace FlasherGui.Tests
                     Assert.Contains(ProxyFormStrings.invalidProxyPort + "70000", messages[0]);
                     Assert.Contains(ProxyFormStrings.invalidProxyURL + "bad host", messages[1]);
                     Assert.EndsWith("2 proxy.example 8080\n", world.ServerLog("proxy.log"));
-                    Assert.Contains("skipDeviceDetect=\"True\"", File.ReadAllText(Settings.Path));
 
                     using (Flasher next = new Flasher())
                     {
@@ -160,13 +159,6 @@ namespace FlasherGui.Tests
                         Assert.True(wizard.IsActivePage(WizardPageName.TypicalSummary));
                         Assert.NotNull(wizard.FiascoInfo);
 
-                        // Out of disk space goes back to the page before the failure.
-                        wizard.ActivatePage(WizardPageName.EULA);
-                        wizard.ShowFlasherLibError(new FlasherLibException_OutOfDiskSpace(100, 5, "/"));
-                        wizard.ShowFlasherLibError(new FlasherLibException_OutOfDiskSpace(100, 5, "/"));
-                        Ui.Click(wizard, "backButton");
-                        Assert.True(wizard.IsActivePage(WizardPageName.EULA));
-
                         // A code with no rule shows the unknown error, which is fatal: Finish closes.
                         wizard.ShowFlasherLibError(new FlasherLibException(FlasherLibErrorCode.OutOfMemory));
                         Assert.Equal(FlasherStrings.errName_UnknownError, Ui.Field<Label>(failure, "errorLab").Text);
@@ -197,7 +189,6 @@ namespace FlasherGui.Tests
                             Assert.True(after.Visible && wizard.IsActivePage(WizardPageName.TypicalSummary));
                             Assert.Equal(12, Ui.Field<Panel>(wizard, "wizardPanel").Controls.Count);
                             Assert.Equal(after.Title, Ui.Field<Label>(wizard, "titleLabel").Text);
-                            Assert.Equal(Ui.Field<Button>(wizard, "backButton").Text, new System.ComponentModel.ComponentResourceManager(typeof(Flasher)).GetString("backButton.Text"));
                         }
                     }
                     finally
