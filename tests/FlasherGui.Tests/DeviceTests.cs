@@ -146,8 +146,11 @@ namespace FlasherGui.Tests
                 });
         }
 
-        [Fact]
-        public void FlashThatFailsShowsTheLibrarysError()
+        [Theory]
+        [InlineData(false, FlasherLibErrorCode.WriteFailed)]
+        // The device is there, but its software can't be set: the images flash, the update fails.
+        [InlineData(true, FlasherLibErrorCode.SoftwareUpdateFailed)]
+        public void FlashThatFailsShowsTheLibrarysError(bool deviceRefusesUpdate, FlasherLibErrorCode code)
         {
             using (World world = new World())
                 Ui.Run(delegate
@@ -157,8 +160,9 @@ namespace FlasherGui.Tests
                         ProgressBar bar = Control<ProgressBar>(wizard, WizardPageName.Progress, "dlProgressBar");
                         Ui.WaitFor(() => bar.Value > 0);
                         File.Delete(world.DeviceFile);
+                        if (deviceRefusesUpdate) Directory.CreateDirectory(world.DeviceFile);
                         Ui.WaitFor(() => wizard.IsActivePage(WizardPageName.Failure), 30000);
-                        Assert.Equal(FlasherStrings.errName_WriteFailed, Control<Label>(wizard, WizardPageName.Failure, "errorLab").Text);
+                        Assert.Equal(FlasherStrings.ResourceManager.GetString("errName_" + code), Control<Label>(wizard, WizardPageName.Failure, "errorLab").Text);
                     }
                 });
         }

@@ -34,6 +34,9 @@ namespace FlasherGui.Tests
                     {
                         Assert.Equal("FlasherLib_Old", wizard.FlasherLib.GetType().Name);
                         Assert.Equal("Handheld HX-1", wizard.DeviceName);
+                        // Next leaves Connect device as the program does, which stops its polling:
+                        // a later test's device would otherwise get this library's errors.
+                        Ui.Click(wizard, "nextButton");
                         wizard.OpenPackage(package);
                         Assert.True(wizard.IsActivePage(WizardPageName.TypicalSummary));
                         Ui.Click(wizard, "nextButton");

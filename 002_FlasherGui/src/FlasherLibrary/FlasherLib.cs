@@ -292,7 +292,10 @@ namespace FlasherGui.FlasherLibrary {
                         return false;
                     }
                 }
-                Dll_UpdateDeviceSoftware(deviceHandle, packageHandle);
+                if (!Dll_UpdateDeviceSoftware(deviceHandle, packageHandle)) {
+                    log.Error("Unable to update device software");
+                    return false;
+                }
             } catch (DllNotFoundException exception) {
                 log.Error("DLL not found", exception);
                 return false;
