@@ -197,6 +197,8 @@ namespace FlasherGui.FlasherLibrary {
 
             StringBuilder buffer = new StringBuilder(1024);
             try {
+                // A handle whose device no longer answers is closed before a new one is opened.
+                CloseDevice(BootOptions.None);
                 deviceHandle = Dll_OpenDevice();
                 if (deviceHandle == IntPtr.Zero) {
                     return false;
@@ -262,6 +264,16 @@ namespace FlasherGui.FlasherLibrary {
         public void Dispose() {
             CloseDevice(BootOptions.None);
             ClosePackage();
+            // The library must not call this instance's listeners once it is gone.
+            try {
+                Dll_DetachErrorListener();
+                Dll_DetachDebugListener();
+                Dll_DetachTraceListener();
+            } catch (DllNotFoundException exception) {
+                log.Error("DLL not found", exception);
+            } catch (EntryPointNotFoundException exception) {
+                log.Error("Invalid DLL", exception);
+            }
         }
 
         public bool FlashSystem(FlasherProgress progressListener) {
