@@ -35,6 +35,10 @@ namespace FlasherGui.Tests
                         Assert.True(retry.Enabled && wizard.NextEnabled);
 
                         Directory.CreateDirectory(world.Server);
+                        world.Catalogue("program 1.3-beta FlasherGui.exe");
+                        retry.PerformClick();
+                        Ui.WaitFor(() => UpdateStatus(wizard).Text == UpdateText("unableToParseDatafile"));
+                        Assert.True(retry.Enabled && wizard.NextEnabled);
                         world.Catalogue("program 1.0.0.0 FlasherGui.exe");
                         retry.PerformClick();
                         Ui.WaitFor(() => UpdateStatus(wizard).Text == UpdateText("upToDate"));
@@ -66,6 +70,9 @@ namespace FlasherGui.Tests
                         Ui.WaitFor(() => wizard.IsActivePage(WizardPageName.ConnectDevice));
                         Assert.Contains("1.2.0.0", asked[0]);
                         Assert.False(File.Exists(downloaded));
+                        // Coming back, the page can be left or the check retried.
+                        wizard.ActivatePage(WizardPageName.Update);
+                        Assert.True(wizard.BackEnabled && wizard.NextEnabled && Ui.Field<Button>(Ui.Page(wizard, WizardPageName.Update), "cancelBtn").Enabled);
                     }
 
                     Ui.Answer(DialogResult.Yes, asked);

@@ -403,7 +403,15 @@ namespace FlasherGui.Pages
 
             Version installedVer = new Version(System.Windows.Forms.Application.ProductVersion);
             log.Debug("Found flasher update version " + versionString);
-            Version fileVer = new Version(versionString);
+            Version fileVer;
+
+            // A version that can't be read ends the check like a failed connection, with Retry.
+            if (!Version.TryParse(versionString, out fileVer))
+            {
+                this.Invoke(m_statusMessage, resources.GetString("unableToParseDatafile"));
+                this.Invoke(m_enableButtonsDownloadingEndedDelegate);
+                return true;
+            }
 
             if (fileVer <= installedVer)
             {
@@ -416,6 +424,7 @@ namespace FlasherGui.Pages
             {
                 log.Debug("Update cancelled");
                 success = true;
+                this.Invoke(m_enableButtonsDownloadingEndedDelegate);
 
                 if((bool)Wizard.Invoke(Wizard.m_IsActivatePageDelegate, new object[] {WizardPageName.Update}))
                 {                
