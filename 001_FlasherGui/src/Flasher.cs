@@ -247,12 +247,18 @@ namespace FlasherGui {
             resources.ApplyResources(this.backButton, "backButton");
             resources.ApplyResources(this.cancelButton, "cancelButton");
             WizardPageName pageName = this.activePage.PageName;
+            WizardPageName lastPage = this.lastPage;
             this.LoadPages();
-            // The old page controls are removed before the new ones are added; otherwise both sets
-            // would stay in the panel.
+            // The old page controls are disposed and removed before the new ones are added;
+            // otherwise both sets would stay in the panel.
+            while (this.wizardPanel.Controls.Count > 0) {
+                this.wizardPanel.Controls[0].Dispose();
+            }
             this.wizardPanel.Controls.Clear();
             this.InitializeWizard();
             this.ActivatePage(pageName);
+            // Back still leads where it did before the rebuild.
+            this.lastPage = lastPage;
         }
 
         private void backButton_Click(object sender, EventArgs e) {

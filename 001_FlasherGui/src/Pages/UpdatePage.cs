@@ -344,6 +344,7 @@ namespace FlasherGui.Pages
             System.Text.StringBuilder resultString = new System.Text.StringBuilder(1024);
 
             dlPreviousTime = 0;
+            dlStartTime = System.Environment.TickCount;
 
             retValue = serverLib.downloadWFInformation(Flasher.UserAgent,
                                                             new DownloadListener(DownloadListener),
