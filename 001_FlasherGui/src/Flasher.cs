@@ -249,12 +249,11 @@ namespace FlasherGui {
             WizardPageName pageName = this.activePage.PageName;
             WizardPageName lastPage = this.lastPage;
             this.LoadPages();
-            // The old page controls are disposed and removed before the new ones are added;
-            // otherwise both sets would stay in the panel.
+            // The old page controls are disposed, which removes them from the panel, before the
+            // new ones are added; otherwise both sets would stay in the panel.
             while (this.wizardPanel.Controls.Count > 0) {
                 this.wizardPanel.Controls[0].Dispose();
             }
-            this.wizardPanel.Controls.Clear();
             this.InitializeWizard();
             this.ActivatePage(pageName);
             // Back still leads where it did before the rebuild.

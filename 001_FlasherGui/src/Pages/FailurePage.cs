@@ -143,15 +143,14 @@ namespace FlasherGui.Pages
 				this.stepTable.Visible = true;
 
 				this.stepTable.RowCount = error.RowTexts.Length;
-				// Clearing removes the rows of an earlier error, since this page is reused; they are
-				// disposed first, each with the font its row made.
+				// The rows of an earlier error are removed, since this page is reused: disposing
+				// each label takes it out of the table, and its row's font goes with it.
 				while (this.stepTable.Controls.Count > 0)
 				{
 					Control oldLab = this.stepTable.Controls[0];
 					oldLab.Dispose();
 					oldLab.Font.Dispose();
 				}
-				this.stepTable.Controls.Clear();
 				int i = 0;
 				foreach (string key in error.RowTexts)
 				{
