@@ -198,7 +198,9 @@ namespace FlasherGui.FlasherLibrary {
             StringBuilder buffer = new StringBuilder(1024);
             try {
                 // A handle whose device no longer answers is closed before a new one is opened.
-                CloseDevice(BootOptions.None);
+                if (this.deviceHandle != IntPtr.Zero) {
+                    CloseDevice(BootOptions.None);
+                }
                 deviceHandle = Dll_OpenDevice();
                 if (deviceHandle == IntPtr.Zero) {
                     return false;
