@@ -68,9 +68,9 @@ namespace FlasherGui {
 			}
 		}
 
-        private int DataFileDownloaded2(string version, string file, string md5, string session, long size, bool newSessionID)
+        private int DataFileValuesDownloaded(string version, string file, string md5, string session, long size, bool newSessionID)
         {
-            wizard.FiascoInfo = FIASCOInfo.CreateFromSessionInfo2(
+            wizard.FiascoInfo = FIASCOInfo.CreateFromValues(
                 version, file, md5, session, size);
             if (wizard.FiascoInfo != null)
             {
@@ -101,7 +101,7 @@ namespace FlasherGui {
 		/// </summary>
 		public int DataFileDownloadStart(bool newSessionID) {
 			int result;
-            int sr, bit;
+            int sessionErrors, bit;
 			// Forced offline never contacts the server. It goes straight to file selection and
 			// returns -1.
 			if (wizard.Config.ForceOffline) {
@@ -133,7 +133,7 @@ namespace FlasherGui {
 
                     // A parse failure has already switched to offline mode. -1 is returned here
                     // instead of the downloader's 0.
-                    if (DataFileDownloaded2(s_version, s_name,"","", l_size, newSessionID) == -1)
+                    if (DataFileValuesDownloaded(s_version, s_name,"","", l_size, newSessionID) == -1)
                         return(-1);
 					break;
 				case 14:
@@ -146,26 +146,26 @@ namespace FlasherGui {
 					wizard.ActivatePage(WizardPageName.TooManyFailures);
 					break;
                 case 15:
-                    sr = df.serverLib.GetSessionIdError();
+                    sessionErrors = df.serverLib.GetSessionIdError();
                     bit = (int)ServerError.HardwareIDNotValid;
                     log.Info(bit.ToString());
                     // The flags are checked in the same order as in DataFileDownloaded, so only
                     // the first set flag is acted on.
-                    if ((sr & bit) == bit)
+                    if ((sessionErrors & bit) == bit)
                     {
                         wizard.ActivatePage(WizardPageName.UnsupportedDevice);
                     }
                     else
                     {
                         bit = (int)ServerError.TimestampMismatch;
-                        if ((sr & bit) == bit)
+                        if ((sessionErrors & bit) == bit)
                         {
                             ShowFlasherLibError(new FlasherLibrary.FlasherLibException_ClockMaladjusted());
                         }
                         else
                         {
                             bit = (int)ServerError.TooManyFailures;
-                            if ((sr & bit) == bit)
+                            if ((sessionErrors & bit) == bit)
                             {
                                 wizard.ActivatePage(WizardPageName.TooManyFailures);
                             }

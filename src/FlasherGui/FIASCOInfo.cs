@@ -23,8 +23,8 @@ namespace FlasherGui {
                 throw new ArgumentNullException("sessionInfo");
             }
 
-            XmlNodeList fiascoNode = sessionInfo.DataFile.GetElementsByTagName("fiasco");
-            foreach (XmlNode node in fiascoNode) {
+            XmlNodeList fiascoNodes = sessionInfo.DataFile.GetElementsByTagName("fiasco");
+            foreach (XmlNode node in fiascoNodes) {
                 XmlAttribute versionAttribute = node.Attributes["version"];
                 XmlAttribute fileAttribute = node.Attributes["file"];
                 if (versionAttribute == null || fileAttribute == null) {
@@ -55,7 +55,7 @@ namespace FlasherGui {
             return null;
         }
 
-        public static FIASCOInfo CreateFromSessionInfo2( string version, string file, string md5, string session, long size)
+        public static FIASCOInfo CreateFromValues(string version, string file, string md5, string session, long size)
         {
 
             return new FIASCOInfo(

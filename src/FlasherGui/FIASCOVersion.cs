@@ -17,18 +17,18 @@ namespace FlasherGui {
             // no guarantee that the stuff after the device information
             // is the version string or that they are separated by 
             // more than one underline char, so this is hella fragile.
-            int first = version.IndexOf('_');
-            if (first >= 0) {
-                version = version.Remove(0, first + 1);
+            int underscore = version.IndexOf('_');
+            if (underscore >= 0) {
+                version = version.Remove(0, underscore + 1);
             }
-            if (first >= 0) {
-                first = version.IndexOf('_');
+            if (underscore >= 0) {
+                underscore = version.IndexOf('_');
             }
-            if (first >= 0) {
-                first = version.IndexOf('_', first + 1);
+            if (underscore >= 0) {
+                underscore = version.IndexOf('_', underscore + 1);
             }
-            if (first > 0) {
-                version = version.Remove(first, version.Length - first);
+            if (underscore > 0) {
+                version = version.Remove(underscore, version.Length - underscore);
             }
         }
 

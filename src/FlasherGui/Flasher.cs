@@ -243,9 +243,9 @@ namespace FlasherGui {
         /// </summary>
         public void ResetLanguage(string langID) {
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(langID);
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(Flasher));
-            resources.ApplyResources(this.backButton, "backButton");
-            resources.ApplyResources(this.cancelButton, "cancelButton");
+            ComponentResourceManager componentResources = new ComponentResourceManager(typeof(Flasher));
+            componentResources.ApplyResources(this.backButton, "backButton");
+            componentResources.ApplyResources(this.cancelButton, "cancelButton");
             WizardPageName pageName = this.activePage.PageName;
             WizardPageName lastPage = this.lastPage;
             this.LoadPages();

@@ -63,15 +63,15 @@ namespace FlasherGui.FlasherLibrary {
         [DllImport("flasher.dll", CharSet = CharSet.Ansi, EntryPoint = "QueryDeviceStatus")]
         private static extern bool Dll_QueryDeviceStatus(IntPtr handle, out int status);
         [DllImport("flasher.dll", CharSet = CharSet.Ansi, EntryPoint = "QueryDeviceName")]
-        private static extern bool Dll_QueryDeviceName(IntPtr handle, StringBuilder name, int length);
+        private static extern bool Dll_QueryDeviceName(IntPtr handle, StringBuilder buffer, int length);
         [DllImport("flasher.dll", CharSet = CharSet.Ansi, EntryPoint = "QueryDeviceSoftware")]
-        private static extern bool Dll_QueryDeviceSoftware(IntPtr handle, StringBuilder name, int length);
+        private static extern bool Dll_QueryDeviceSoftware(IntPtr handle, StringBuilder buffer, int length);
         [DllImport("flasher.dll", CharSet = CharSet.Ansi, EntryPoint = "QueryDeviceHardware")]
-        private static extern bool Dll_QueryDeviceHardware(IntPtr handle, StringBuilder name, int length);
+        private static extern bool Dll_QueryDeviceHardware(IntPtr handle, StringBuilder buffer, int length);
         [DllImport("flasher.dll", CharSet = CharSet.Ansi, EntryPoint = "QueryDeviceVariant")]
-        private static extern bool Dll_QueryDeviceVariant(IntPtr handle, StringBuilder name, int length);
+        private static extern bool Dll_QueryDeviceVariant(IntPtr handle, StringBuilder buffer, int length);
         [DllImport("flasher.dll", CharSet = CharSet.Ansi, EntryPoint = "QueryDeviceRevision")]
-        private static extern bool Dll_QueryDeviceRevision(IntPtr handle, StringBuilder name, int length);
+        private static extern bool Dll_QueryDeviceRevision(IntPtr handle, StringBuilder buffer, int length);
 
         [DllImport("flasher.dll", CharSet = CharSet.Ansi, EntryPoint = "FlashDeviceImage")]
         private static extern bool Dll_FlashDeviceImage(IntPtr device, IntPtr image, ProgressListener progressListener);
@@ -452,9 +452,9 @@ namespace FlasherGui.FlasherLibrary {
 
             log.Info("Flashing image '" + type + "'");
             ImageInfo info = images[type];
-            double flashedBytesInever = flashedBytes;
+            double flashedBytesBefore = flashedBytes;
             if (!Dll_FlashDeviceImage(deviceHandle, info.Handle, delegate (double imageProgress) {
-                double totalProgress = ((flashedBytesInever + imageProgress * info.Size / 100.0) * 100.0 / totalImageSize);
+                double totalProgress = ((flashedBytesBefore + imageProgress * info.Size / 100.0) * 100.0 / totalImageSize);
                 return progressListener(totalProgress, imageProgress);
             })) {
                 log.Error("Unable to flash image '" + type + "'");

@@ -32,7 +32,7 @@ namespace FlasherGui.FlasherLibrary
 
 		private static void Action_GoBack(FailurePage failurePage)
 		{
-			failurePage.Wizard.ActivatePage(failurePage.PreceedingPage);
+			failurePage.Wizard.ActivatePage(failurePage.PrecedingPage);
 		}
 
 		private static void Action_Resume(FailurePage failurePage)

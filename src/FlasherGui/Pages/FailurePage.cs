@@ -21,7 +21,7 @@ namespace FlasherGui.Pages
 
 
 		private FlasherLibErrorRule currentError = null;
-		private WizardPageName preceedingPage;
+		private WizardPageName precedingPage;
 
 		/// <summary>
 		/// Inicializa nova instância da classe FailurePage
@@ -37,16 +37,16 @@ namespace FlasherGui.Pages
 			this.NextEnabled = true;
             this.Title = FailurePageStrings.title;
 
-			this.preceedingPage = WizardPageName.None;
+			this.precedingPage = WizardPageName.None;
 		}
 
 
 		/// <summary>
 		/// Obtém a página antecedente do mal sucesso
 		/// </summary>
-		public WizardPageName PreceedingPage
+		public WizardPageName PrecedingPage
 		{
-			get { return preceedingPage; }
+			get { return precedingPage; }
 		}
 
 		protected override void OnBackClicked()
@@ -94,7 +94,7 @@ namespace FlasherGui.Pages
 			// Skipping Failure keeps the page before the first error when errors follow one
 			// another, so Back still returns to real work.
 			if (this.Wizard.LastPage != WizardPageName.Failure)
-				this.preceedingPage = this.Wizard.LastPage;
+				this.precedingPage = this.Wizard.LastPage;
 			this.Wizard.ActivatePage(this.PageName);
 
 
@@ -108,10 +108,10 @@ namespace FlasherGui.Pages
 			else
                 this.descLab.Text = rmg.GetString("errDesc_" + error.Code);
 
-            string tDescSecUnic = rmg.GetString("errDesc2_" + error.Code);
-            if (tDescSecUnic != null)
+            string secondDescription = rmg.GetString("errDesc2_" + error.Code);
+            if (secondDescription != null)
             {
-                this.descLab2.Text = String.Format(tDescSecUnic);
+                this.descLab2.Text = String.Format(secondDescription);
                 this.descLab2.Visible = true;
             }
             else

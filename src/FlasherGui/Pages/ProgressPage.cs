@@ -232,8 +232,8 @@ namespace FlasherGui.Pages
 
             serverLib = new ServerLib();
 
-            m_DownloadListenerDelegate = DownloadListener3;
-            m_DownloadFileCompletedDelegate = DownloadFileCompleted2;
+            m_DownloadListenerDelegate = ShowDownloadProgress;
+            m_DownloadFileCompletedDelegate = FiascoFileDownloaded;
             m_DownloadSessionIdDelegate = DownloadSessionId;
             m_setDownloadErrorStatusDelegate = setDownloadErrorStatus;
         }
@@ -296,7 +296,7 @@ namespace FlasherGui.Pages
         /// Runs on the UI thread through Invoke when the download thread gets 0. Flashing starts
         /// only if the package opens; otherwise retry is offered.
         /// </summary>
-        private void DownloadFileCompleted2()
+        private void FiascoFileDownloaded()
         {
             downloadTimer.Stop();
             dlProgressLab.Text = Flasher.GetTimeStr(0);
@@ -402,7 +402,7 @@ namespace FlasherGui.Pages
         /// <summary>
         /// Runs on the UI thread through Invoke from DownloadListener.
         /// </summary>
-        void DownloadListener3(uint dwStatus, uint downloaded, uint overAll)
+        void ShowDownloadProgress(uint dwStatus, uint downloaded, uint overAll)
             {
             if (downloaded == 0)
                 {
@@ -410,8 +410,8 @@ namespace FlasherGui.Pages
                 return;
                 }
 
-            ulong tc = (ulong)Environment.TickCount;
-            ulong timeElapsed = tc - (ulong)dlStartTime;
+            ulong currentTime = (ulong)Environment.TickCount;
+            ulong timeElapsed = currentTime - (ulong)dlStartTime;
 
             if (0 == timeElapsed)
                 {
@@ -434,8 +434,8 @@ namespace FlasherGui.Pages
             // completion, when the clock went backwards, or when the estimate drops by 2 s or
             // more. Example: 30 s shown and 29 s computed waits for the 2 s gap; 27 s updates at
             // once.
-            if (overAll == downloaded || 0 == dlPreviousTime || 0 == timeElapsed || dlPreviousTime > tc ||
-                tc >= dlPreviousTime + 2000 || dlPreviousTimeLeft >= (ulong)newTimeLeft + 2)
+            if (overAll == downloaded || 0 == dlPreviousTime || 0 == timeElapsed || dlPreviousTime > currentTime ||
+                currentTime >= dlPreviousTime + 2000 || dlPreviousTimeLeft >= (ulong)newTimeLeft + 2)
                 {
                 if (overAll != downloaded && 0L == (long)newTimeLeft) // Never show 0. Once download is done, it eventually is 0 regardless.
                     {
@@ -443,7 +443,7 @@ namespace FlasherGui.Pages
                     }
 
                 dlTimeLab.Text = FlasherStrings.timeLeft + ": " + ((long)newTimeLeft > 0L ? Flasher.GetTimeStr((long)newTimeLeft) : "-");
-                dlPreviousTime = tc;
+                dlPreviousTime = currentTime;
                 dlPreviousTimeLeft = (ulong)newTimeLeft;
             }
 

@@ -148,7 +148,7 @@ namespace FlasherGui.Pages
             backgroundWorker.WorkerSupportsCancellation = true;
 
             // Inicializamos los delegates de Threads
-            m_DownloadListenerDelegate          = new DownloadListenerDelegate(DownloadListener3);
+            m_DownloadListenerDelegate          = new DownloadListenerDelegate(ShowDownloadProgress);
             m_statusMessage                     = new statusMessageDelegate(StatusMessage);
             m_dataFileParsedDelegate            = new dataFileParsedDelegate(DatafileParsed);
             m_DownloadFileCompletedDelegate     = new DownloadFileCompletedDelegate(DownloadFileCompleted);
@@ -268,7 +268,7 @@ namespace FlasherGui.Pages
             NextEnabled = true;
         }
 
-        private void DownloadListener3(uint dwStatus, uint downloaded, uint overAll)
+        private void ShowDownloadProgress(uint dwStatus, uint downloaded, uint overAll)
         {
             // Nos aseguramos si no hay ningún byte para mostrar
             if (downloaded == 0)
@@ -341,19 +341,19 @@ namespace FlasherGui.Pages
         {    
             int retValue;
 
-            System.Text.StringBuilder resultString = new System.Text.StringBuilder(1024);
+            System.Text.StringBuilder versionString = new System.Text.StringBuilder(1024);
 
             dlPreviousTime = 0;
             dlStartTime = System.Environment.TickCount;
 
             retValue = serverLib.downloadWFInformation(Flasher.UserAgent,
                                                             new DownloadListener(DownloadListener),
-                                                            resultString);
+                                                            versionString);
                                                             
             // La primera descarga solo descarga datos del XML y muestra las actualizaciones y versiones correspondientes
             if (retValue == 0)
             {
-                if (!HandleFlasherNode(resultString.ToString()))
+                if (!HandleFlasherNode(versionString.ToString()))
                 {
                     this.Invoke(m_dataFileParsedDelegate);
                 }
@@ -452,11 +452,11 @@ namespace FlasherGui.Pages
             dlPreviousTimeLeft = 0;
 
             // Esta función sale hasta que se complete la descarga
-            int i = serverLib.downloadWFfile(Flasher.UserAgent,
+            int downloadResult = serverLib.downloadWFfile(Flasher.UserAgent,
                                                 new DownloadListener(DownloadListener),
                                                 downloadedFile);
             
-            this.Invoke(m_DownloadFileCompletedDelegate, new object[] { i });
+            this.Invoke(m_DownloadFileCompletedDelegate, new object[] { downloadResult });
 
             return true;
         }

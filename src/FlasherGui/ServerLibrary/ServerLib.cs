@@ -65,10 +65,10 @@ namespace FlasherGui.ServerLibrary
                                                                 StringBuilder userAgent);
         
         [DllImport("ServerLib.dll", EntryPoint = "GetWFGUIversion", CharSet = CharSet.Unicode)]
-        static extern UInt32 DLLGetWFGUIversion(StringBuilder name, Int32 lenght);
+        static extern UInt32 DLLGetWFGUIversion(StringBuilder buffer, Int32 length);
 
         [DllImport("ServerLib.dll", EntryPoint = "GetWFGUIsize", CharSet = CharSet.Unicode)]
-        static extern UInt32 DLLGetWFGUIsize(StringBuilder name, Int32 lenght);
+        static extern UInt32 DLLGetWFGUIsize(StringBuilder buffer, Int32 length);
 
         [DllImport("ServerLib.dll", EntryPoint = "DownloadWFGUIfile", CharSet = CharSet.Unicode)]
         static extern Int32 DllDownloadWFGUIfile(DownloadListener progress, 
@@ -87,13 +87,13 @@ namespace FlasherGui.ServerLibrary
                                                                 StringBuilder HWRev);
 
         [DllImport("ServerLib.dll", EntryPoint = "GetFiascoSize", CharSet = CharSet.Unicode)]
-        static extern UInt32 DLLGetFiascoSize(StringBuilder name, Int32 lenght);
+        static extern UInt32 DLLGetFiascoSize(StringBuilder buffer, Int32 length);
 
         [DllImport("ServerLib.dll", EntryPoint = "GetFiascoName", CharSet = CharSet.Unicode)]
-        static extern UInt32 DLLGetFiascoName(StringBuilder name, Int32 lenght);
+        static extern UInt32 DLLGetFiascoName(StringBuilder buffer, Int32 length);
 
         [DllImport("ServerLib.dll", EntryPoint = "GetFiascoVersion", CharSet = CharSet.Unicode)]
-        static extern UInt32 DLLGetFiascoVersion(StringBuilder name, Int32 lenght);
+        static extern UInt32 DLLGetFiascoVersion(StringBuilder buffer, Int32 length);
 
         [DllImport("ServerLib.dll", EntryPoint = "DownloadFiascoFile", CharSet = CharSet.Unicode)]
         static extern Int32 DllDownloadFiascoFile(DownloadListener progress, 
@@ -207,16 +207,16 @@ namespace FlasherGui.ServerLibrary
 
         public string getFiascoSize()
         {
-            StringBuilder sbVersion = new StringBuilder(1024);
-            DLLGetFiascoSize(sbVersion, 1024);
-            return sbVersion.ToString();
+            StringBuilder sbSize = new StringBuilder(1024);
+            DLLGetFiascoSize(sbSize, 1024);
+            return sbSize.ToString();
         }
 
         public string getFiascoName()
         {
-            StringBuilder sbVersion = new StringBuilder(1024);
-            DLLGetFiascoName(sbVersion, 1024);
-            return sbVersion.ToString();
+            StringBuilder sbName = new StringBuilder(1024);
+            DLLGetFiascoName(sbName, 1024);
+            return sbName.ToString();
         }
 
         public Int32 downloadFiascofile(string sUserAgent, 
