@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using log4net;
+using FlasherGui.ServerLibrary;
 
 namespace FlasherGui {
 	public class DataFileUtilities {
@@ -116,11 +117,11 @@ namespace FlasherGui {
                 wizard.FlasherLib.DeviceSWVersion != null ?
                     wizard.FlasherLib.DeviceSWVersion.OriginalString : String.Empty);
 
-			// Codes 14, 12 and 13 lead to the same pages as the HardwareIDNotValid,
-			// TimestampMismatch and TooManyFailures flags. Only 15 has to ask the server library
-			// for the flags.
+			// The hardware, timestamp and failed-login codes lead to the same pages as the
+			// HardwareIDNotValid, TimestampMismatch and TooManyFailures flags. Only multiple errors
+			// have to ask the server library for the flags.
 			switch (result) {
-                case 0:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_OK:
                     string s_version = df.getFiascoVersionString();
                     string s_name = df.getFiascoNameString();
                     string s_size = df.getFiascoSizeString();
@@ -136,16 +137,16 @@ namespace FlasherGui {
                     if (DataFileValuesDownloaded(s_version, s_name,"","", l_size, newSessionID) == -1)
                         return(-1);
 					break;
-				case 14:
+				case (int)ServerLib.EConnectionErrors.CON_ERR_SESSION_ID_ERR_HARDWARE_INVALID:
 					wizard.ActivatePage(WizardPageName.UnsupportedDevice);
 					break;
-				case 12:
+				case (int)ServerLib.EConnectionErrors.CON_ERR_SESSION_ID_ERR_TIMESTAMP_FAIL:
 					ShowFlasherLibError(new FlasherLibrary.FlasherLibException_ClockMaladjusted());
 					break;
-				case 13:
+				case (int)ServerLib.EConnectionErrors.CON_ERR_SESSION_ID_ERR_TOO_MANY_FAILED_LOGIN:
 					wizard.ActivatePage(WizardPageName.TooManyFailures);
 					break;
-                case 15:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_SESSION_ID_ERR_MULTIPLE_ERRORS:
                     sessionErrors = df.serverLib.GetSessionIdError();
                     bit = (int)ServerError.HardwareIDNotValid;
                     log.Info(bit.ToString());

@@ -121,9 +121,8 @@ namespace FlasherGui {
             base.Dispose();
             if (this.flasherLib != null)
             {
-                (this.flasherLib as IDisposable).Dispose();
+                this.flasherLib.Dispose();
             }
-            return;
         }
 
         /// <summary>
@@ -294,8 +293,7 @@ namespace FlasherGui {
                 if (MessageBox.Show (resources.GetString ("reallyExit"), resources.GetString ("confirmCancel"), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes) {
                     e.Cancel = true;
                 } else {
-                    ServerLib lib = new ServerLib();
-                    lib.cancelPossibleFiascoFileDownloading(UserAgent);
+                    new ServerLib().cancelPossibleFiascoFileDownloading(UserAgent);
                 }
             }
         }

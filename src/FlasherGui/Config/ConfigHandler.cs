@@ -124,13 +124,13 @@ namespace FlasherGui.Config
             switch (proxyState)
             {
                 case ProxyMode.Auto:
-                    sl.setProxyServer(0, "", -1);
+                    sl.setProxyServer((int)ServerLib.ConnectionToProxyServerStyle.PROXY_AUTO_PROXY_CONNECTION, "", -1);
                     break;
                 case ProxyMode.Disable:
-                    sl.setProxyServer(1, "", -1);
+                    sl.setProxyServer((int)ServerLib.ConnectionToProxyServerStyle.PROXY_DIRECT_CONNECTION, "", -1);
                     break;
                 default:
-                    sl.setProxyServer(2, proxyHost, (int)proxyPort);
+                    sl.setProxyServer((int)ServerLib.ConnectionToProxyServerStyle.PROXY_PROXY_CONNECTION, proxyHost, proxyPort);
                     break;
             }
         }
@@ -263,7 +263,7 @@ namespace FlasherGui.Config
                     default:
                         try
                         {
-                            return new WebProxy(proxyHost, (int)proxyPort);
+                            return new WebProxy(proxyHost, proxyPort);
                         }
                         catch (UriFormatException e)
                         {

@@ -317,7 +317,7 @@ namespace FlasherGui.FlasherLibrary {
                 log.Error("Invalid DLL", exception);
                 return false;
             }
-            // EN-2343: After the Update and Flash is complete set the RD mode flag to 0
+            // After the Update and Flash is complete set the RD mode flag to 0
             SetRDMode(false);
             return true;
         }
@@ -388,7 +388,7 @@ namespace FlasherGui.FlasherLibrary {
             }
         }
         private void ImageHandler(IntPtr imageHandle) {
-            int value = 0xff;
+            int value = (int)ImageType.Invalid;
             if (!Dll_QueryImageType(imageHandle, out value)) {
                 log.Error("Unable to query image type");
                 return;

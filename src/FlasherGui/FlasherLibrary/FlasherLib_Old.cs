@@ -86,11 +86,7 @@ namespace FlasherGui.FlasherLibrary {
 
         public bool FlashSystem(FlasherProgress progress) {
             try {
-                if (DllFlashOperatingSystem(packageFile, progress)) {
-                    return true;
-                } else {
-                    return false;
-                }
+                return DllFlashOperatingSystem(packageFile, progress);
             } catch (DllNotFoundException exception) {
                 log.Error("Flasher.dll not found", exception);
                 return false;
@@ -122,8 +118,7 @@ namespace FlasherGui.FlasherLibrary {
 
         public int GetLastErrorCode() {
             try {
-                int code = DllGetLastErrorCode();
-                return code;
+                return DllGetLastErrorCode();
             } catch (DllNotFoundException exception) {
                 log.Error("Flasher.dll not found", exception);
                 return -1;

@@ -46,10 +46,10 @@ namespace FlasherGui.Pages
         private Label flashLab;
         private ServerLib serverLib;
 
-        public ProgressPage.DownloadListenerDelegate m_DownloadListenerDelegate;
-        public ProgressPage.DownloadFileCompletedDelegate m_DownloadFileCompletedDelegate;
-        public ProgressPage.DownloadSessionIdDelegate m_DownloadSessionIdDelegate;
-        public ProgressPage.setDownloadErrorStatusDelegate m_setDownloadErrorStatusDelegate;
+        public DownloadListenerDelegate m_DownloadListenerDelegate;
+        public DownloadFileCompletedDelegate m_DownloadFileCompletedDelegate;
+        public DownloadSessionIdDelegate m_DownloadSessionIdDelegate;
+        public setDownloadErrorStatusDelegate m_setDownloadErrorStatusDelegate;
 
         public delegate void DownloadFileCompletedDelegate();
 
@@ -454,12 +454,12 @@ namespace FlasherGui.Pages
 
             }
         /// <summary>
-        /// Called by ServerLib on the download thread. Only status 4 is forwarded. Invoke blocks
+        /// Called by ServerLib on the download thread. Only CB_DOWNLOAD_FIASCO_FILE is forwarded. Invoke blocks
         /// that thread until the UI has updated. It always returns 0.
         /// </summary>
         private int DownloadListener(uint dwStatus, uint downloaded, uint overAll)
         {
-            if (dwStatus == 4 /*DWNSTATUS_PROGRESS*/)
+            if (dwStatus == (uint)ServerLib.ECallBackDownloadStatus.CB_DOWNLOAD_FIASCO_FILE)
             {
                 this.Invoke(m_DownloadListenerDelegate, dwStatus, downloaded, overAll);
             }
@@ -473,11 +473,11 @@ namespace FlasherGui.Pages
         /// </summary>
         private int DownloadSessionId()
         {
-            return Wizard.dataFileUtils.DataFileDownloadStart(true);
+            return Wizard.DataFileUtils.DataFileDownloadStart(true);
         }
 
         /// <summary>
-        /// Maps ServerLib result codes to the UI. Unlisted codes, including 4, show the generic
+        /// Maps ServerLib result codes to the UI. Unlisted codes, including CON_ERR_CONNECTION_LOST, show the generic
         /// transfer error with retry. Disk-space codes show only the dialog, and the retry button
         /// stays hidden.
         /// </summary>
@@ -485,31 +485,31 @@ namespace FlasherGui.Pages
         {
             switch (status)
             {
-                case 6 /*FILE_WRITE_FAILED*/:
-                case 11 /*FILE_NO_SPACE*/:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_NOT_ENOUGH_HARDDISK_SPACE:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_FILE_SAVE_FAIL:
                     ShowDiskSpaceError();
                     break;
-                case 7 /*FILE_UPDATE_OTHER*/:
-                case 9 /*FILE_UPDATE_DAU*/:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_MD5_FAIL:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_FILE_DOWNLOAD_CORRUPTION:
                     dlStatusLab.Text = ProgressPageStrings.fileCorrupted;
                     dlProgressLab.Text = "-";
                     dlRetryBtn.Visible = true;
                     break;
-                case 17 /*SERVER_VERIFY_FAILED*/:
-                case 1 /*NO_CLIENT_ID*/:
-                case 2/* NO_CLIENT_KEY*/:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_CONNECTION_FAILED:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_UNABLE_SEND_REQUEST:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_TIME_OUT_DURING_CONNECTING:
                     log.Error("Unable to verify session");
                     dlStatusLab.Text = ProgressPageStrings.downloadFailed;
                     dlRetryBtn.Visible = true;
                     break;
-                case 5 /*NO_FILE_PATH*/:
-                case 12 /*INVALID_COUNTRY_CODE*/:
-                case 14 /*ARGUMENT_FAIL*/:
-                case 15 /*EMPTY_RESPONSE*/:
-                case 16 /*ERROR_FROM_SERVER*/:
-                case 3 /*INVALID_PRODUCT_CODE*/:
-                case 10 /*FILE_FROM_THE_FUTURE*/:
-                case 8 /*FILE_TRANSFER_TIMEOUT*/:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_CONNECTION_CANCELED:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_SESSION_ID_ERR_TIMESTAMP_FAIL:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_SESSION_ID_ERR_HARDWARE_INVALID:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_SESSION_ID_ERR_MULTIPLE_ERRORS:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_SESSION_EXPIRED:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_TIME_OUT_DURING_DOWNLOADING:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_CANNOT_START_DOWNLOAD_NO_DATA:
+                case (int)ServerLib.EConnectionErrors.CON_ERR_XML_PARSING_FAIL:
                 default:
                     dlStatusLab.Text = ProgressPageStrings.transferError;
                     dlRetryBtn.Visible = true;
@@ -520,7 +520,7 @@ namespace FlasherGui.Pages
         /// <summary>
         /// Runs on a background thread, so all UI work goes through the Invoke delegates. There are
         /// at most two transfers. An unlisted code on the first one requests a session id and
-        /// retries only if that returns 0. The same on the second is reported as 17.
+        /// retries only if that returns 0. The same on the second is reported as CON_ERR_CONNECTION_FAILED.
         /// </summary>
         private void downloadFiascoFileThread()
         {
@@ -544,33 +544,33 @@ namespace FlasherGui.Pages
                 // Error handling
                 switch (ret)
                 {
-                    case 0 /*NO_ERROR*/:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_OK:
                         {
                             this.Invoke(m_DownloadFileCompletedDelegate);
                         } break;
-                    case 5 /*CONNECTION_CANCELED*/:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_CONNECTION_CANCELED:
                         // Cancelled on closing: nothing more to do.
                         break;
-                    case 7 /*FILE_UPDATE_OTHER*/:
-                    case 9 /*FILE_UPDATE_DAU*/:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_MD5_FAIL:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_FILE_DOWNLOAD_CORRUPTION:
                     {
                         this.Invoke(m_setDownloadErrorStatusDelegate, ret);
                     }
                     break;
 
-                    case 6 /*FILE_WRITE_FAILED*/:
-                    case 11 /*FILE_NO_SPACE*/:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_NOT_ENOUGH_HARDDISK_SPACE:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_FILE_SAVE_FAIL:
                     {
                         this.Invoke(m_setDownloadErrorStatusDelegate, ret);
                     }
                     break;
 
-                    case 1 /*NO_CLIENT_ID*/:
-                    case 2/* NO_CLIENT_KEY*/:
-                    case 3/* INVALID_PRODUCT_CODE*/:
-                    case 4 /*NO_SESSION_ID*/:
-                    case 10 /*FILE_FROM_THE_FUTURE*/:
-                    case 17 /*SERVER_VERIFY_FAILED*/:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_UNABLE_SEND_REQUEST:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_TIME_OUT_DURING_CONNECTING:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_TIME_OUT_DURING_DOWNLOADING:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_CONNECTION_LOST:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_CANNOT_START_DOWNLOAD_NO_DATA:
+                    case (int)ServerLib.EConnectionErrors.CON_ERR_CONNECTION_FAILED:
                     {
                         this.Invoke(m_setDownloadErrorStatusDelegate, ret);
                     }
@@ -580,7 +580,7 @@ namespace FlasherGui.Pages
                         {
                             if (transferAttempt != 0)
                             {
-                                this.Invoke(m_setDownloadErrorStatusDelegate, 17);
+                                this.Invoke(m_setDownloadErrorStatusDelegate, (int)ServerLib.EConnectionErrors.CON_ERR_CONNECTION_FAILED);
                             }
                             else
                             {

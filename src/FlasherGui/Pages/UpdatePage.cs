@@ -219,11 +219,10 @@ namespace FlasherGui.Pages
                 return;
             }
             XmlDocument doc = new XmlDocument();
-            string     str = (string)e.Result;
 
             try
             {
-                doc.LoadXml(str);
+                doc.LoadXml((string)e.Result);
     
             }
             catch (XmlException ex)
@@ -312,7 +311,7 @@ namespace FlasherGui.Pages
                     timeLeft = 1;
                 }   
                 
-                timeBox.Text = ((long)timeLeft > 0) ? Flasher.GetTimeStr((long)timeLeft).ToString() : "-";
+                timeBox.Text = ((long)timeLeft > 0) ? Flasher.GetTimeStr((long)timeLeft) : "-";
                 
                 dlPreviousTime = currentTime;
                 dlPreviousTimeLeft = (ulong)timeLeft;
@@ -324,7 +323,7 @@ namespace FlasherGui.Pages
         
         private int DownloadListener(uint dwStatus, uint downloaded, uint overAll)
         {
-            if (dwStatus == 1)
+            if (dwStatus == (uint)ServerLib.ECallBackDownloadStatus.CB_DOWNLOAD_WF_FILE)
             {
                 this.progBar.Invoke(m_DownloadListenerDelegate, new object[] { dwStatus, downloaded, overAll });
             }
@@ -351,7 +350,7 @@ namespace FlasherGui.Pages
                                                             versionString);
                                                             
             // La primera descarga solo descarga datos del XML y muestra las actualizaciones y versiones correspondientes
-            if (retValue == 0)
+            if (retValue == (int)ServerLib.EConnectionErrors.CON_ERR_OK)
             {
                 if (!HandleFlasherNode(versionString.ToString()))
                 {
@@ -541,13 +540,13 @@ namespace FlasherGui.Pages
 
             log.Info("DownloadFileCompleted() " + downloadReturnValue);
 
-            if (downloadReturnValue == 5)
+            if (downloadReturnValue == (int)ServerLib.EConnectionErrors.CON_ERR_CONNECTION_CANCELED)
             {
                 StatusMessage(resources.GetString("operationCancelled"));
                 return;
             }
 
-            if (downloadReturnValue != 0)
+            if (downloadReturnValue != (int)ServerLib.EConnectionErrors.CON_ERR_OK)
             {
                 StatusError(resources.GetString("transferError"));
                 return;
@@ -582,7 +581,7 @@ namespace FlasherGui.Pages
             int dlElapsedTime = System.Environment.TickCount - dlStartTime;
             int bytesPerMilliSec = dlElapsedTime > 0 ? (int)(e.BytesReceived / dlElapsedTime) : 0;
 
-            timeBox.Text = (bytesPerMilliSec > 0) ? Flasher.GetTimeStr((e.TotalBytesToReceive / bytesPerMilliSec - dlElapsedTime) / 1000).ToString() : "-";
+            timeBox.Text = (bytesPerMilliSec > 0) ? Flasher.GetTimeStr((e.TotalBytesToReceive / bytesPerMilliSec - dlElapsedTime) / 1000) : "-";
 
             progBar.Maximum = (int)(e.TotalBytesToReceive / 1024);
             progBar.Value = (int)(e.BytesReceived / 1024);

@@ -187,9 +187,9 @@ namespace FlasherGui.ServerLibrary
             sbHWVer.Insert(0, HWVer);
             StringBuilder sbHWRev = new StringBuilder(HWRev.Length + 10);
             sbHWRev.Insert(0, HWRev);
-            log.Info("SWVer" + SWVer.ToString());
-            log.Info("HWVer" + HWVer.ToString());
-            log.Info("HWRev" + HWRev.ToString());
+            log.Info("SWVer" + SWVer);
+            log.Info("HWVer" + HWVer);
+            log.Info("HWRev" + HWRev);
             ret = DllDownloadFiascoInfo(callback, sbUserAgent, sbSWVer, sbHWVer, sbHWRev);
 
             log.Info("rv value:" + ret.ToString());
