@@ -33,7 +33,7 @@ namespace FlasherGui {
         private static ResourceManager resources = new ResourceManager("FlasherGui.FlasherStrings", typeof(Flasher).Assembly);
         private static readonly string LOGINURL = "https://aec.online.vendor.example/nitsu/";
         public activatePageDelegate m_activatePageDelegate;
-        public isActivatePageDelegate m_IsActivatePageDelegate;
+        public isActivePageDelegate m_IsActivePageDelegate;
         private static readonly string USERAGENT;
         private WizardPage activePage;
         private ConfigHandler config = new ConfigHandler();
@@ -91,7 +91,7 @@ namespace FlasherGui {
             this.dataFileUtils = new DataFileUtilities(this);
             this.Config.LoadConfig();
             this.m_activatePageDelegate = new activatePageDelegate(this.ActivatePage);
-            this.m_IsActivatePageDelegate = new isActivatePageDelegate(this.IsActivePage);
+            this.m_IsActivePageDelegate = new isActivePageDelegate(this.IsActivePage);
             // Falls back to the built-in FlasherLib when the config supplies none.
             this.flasherLib = this.Config.LoadFlasherLib() ;
             if (this.flasherLib == null)
@@ -526,6 +526,6 @@ namespace FlasherGui {
         }
 
         public delegate void activatePageDelegate(WizardPageName pageName);
-        public delegate bool isActivatePageDelegate(WizardPageName pageName);
+        public delegate bool isActivePageDelegate(WizardPageName pageName);
     }
 }

@@ -426,7 +426,7 @@ namespace FlasherGui.Pages
                 success = true;
                 this.Invoke(m_enableButtonsDownloadingEndedDelegate);
 
-                if((bool)Wizard.Invoke(Wizard.m_IsActivatePageDelegate, new object[] {WizardPageName.Update}))
+                if((bool)Wizard.Invoke(Wizard.m_IsActivePageDelegate, new object[] {WizardPageName.Update}))
                 {                
 
                     this.Invoke(m_NextClicked);
