@@ -204,7 +204,6 @@ namespace FlasherGui.Pages
         protected override void OnPageActivated()
         {
             FIASCOVersion fromVersion;
-            FIASCOVersion toVersion;
 
             BackEnabled = true;
             changeBtn.Enabled = true;
