@@ -29,16 +29,15 @@ namespace FlasherGui.Tests
                     {
                         wizard.Show();
                         wizard.ActivatePage(WizardPageName.Update);
-                        Ui.WaitFor(() => UpdateStatus(wizard).Text == UpdateText("noConnection"));
                         Button retry = Ui.Field<Button>(Ui.Page(wizard, WizardPageName.Update), "cancelBtn");
+                        // The worker sets the status and frees the buttons in two Invokes.
+                        Ui.WaitFor(() => UpdateStatus(wizard).Text == UpdateText("noConnection") && retry.Enabled && wizard.NextEnabled);
                         Assert.Equal(UpdateText("retryBtnText"), retry.Text);
-                        Assert.True(retry.Enabled && wizard.NextEnabled);
 
                         Directory.CreateDirectory(world.Server);
                         world.Catalogue("program 1.3-beta FlasherGui.exe");
                         retry.PerformClick();
-                        Ui.WaitFor(() => UpdateStatus(wizard).Text == UpdateText("unableToParseDatafile"));
-                        Assert.True(retry.Enabled && wizard.NextEnabled);
+                        Ui.WaitFor(() => UpdateStatus(wizard).Text == UpdateText("unableToParseDatafile") && retry.Enabled && wizard.NextEnabled);
                         world.Catalogue("program 1.0.0.0 FlasherGui.exe");
                         retry.PerformClick();
                         Ui.WaitFor(() => UpdateStatus(wizard).Text == UpdateText("upToDate"));
