@@ -454,8 +454,8 @@ namespace FlasherGui.Pages
 
             }
         /// <summary>
-        /// Called by ServerLib on the download thread. Only CB_DOWNLOAD_FIASCO_FILE is forwarded. Invoke blocks
-        /// that thread until the UI has updated. It always returns 0.
+        /// Called by ServerLib on the download thread. Only CB_DOWNLOAD_FIASCO_FILE is forwarded.
+        /// Invoke blocks that thread until the UI has updated. It always returns 0.
         /// </summary>
         private int DownloadListener(uint dwStatus, uint downloaded, uint overAll)
         {
@@ -477,9 +477,9 @@ namespace FlasherGui.Pages
         }
 
         /// <summary>
-        /// Maps ServerLib result codes to the UI. Unlisted codes, including CON_ERR_CONNECTION_LOST, show the generic
-        /// transfer error with retry. Disk-space codes show only the dialog, and the retry button
-        /// stays hidden.
+        /// Maps ServerLib result codes to the UI. Unlisted codes, including CON_ERR_CONNECTION_LOST,
+        /// show the generic transfer error with retry. Disk-space codes show only the dialog, and
+        /// the retry button stays hidden.
         /// </summary>
         private void setDownloadErrorStatus(int status)
         {
@@ -520,7 +520,8 @@ namespace FlasherGui.Pages
         /// <summary>
         /// Runs on a background thread, so all UI work goes through the Invoke delegates. There are
         /// at most two transfers. An unlisted code on the first one requests a session id and
-        /// retries only if that returns 0. The same on the second is reported as CON_ERR_CONNECTION_FAILED.
+        /// retries only if that returns 0. The same on the second is reported as
+        /// CON_ERR_CONNECTION_FAILED.
         /// </summary>
         private void downloadFiascoFileThread()
         {
